@@ -1,4 +1,4 @@
-// Example host: plays the movie file named by its argument through AudioDX; keys as in the README.
+// Example: plays the movie named by its argument; keys as in the README.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -9,7 +9,7 @@ static class Program
     [STAThread]
     static void Main(string[] args)
     {
-        Form form = new Form { ClientSize = new Size(320, 240), KeyPreview = true };
+        Form form = new Form { ClientSize = new Size(320, 240) };
         Movie movie = null;
         form.Shown += delegate
         {

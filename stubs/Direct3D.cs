@@ -1,5 +1,5 @@
-// Stand-in for Managed DirectX's Direct3D (a renderer, not rebuilt): draws into a bitmap the size of
-// the window's client area and shows it as the window's BackgroundImage.
+// Stand-in for Managed DirectX's Direct3D (a renderer, not rebuilt): draws into a bitmap shown as the
+// window's BackgroundImage.
 using System;
 using System.Drawing;
 using System.Linq;
@@ -96,7 +96,7 @@ namespace Microsoft.DirectX.Direct3D
             this.stream = stream;
         }
 
-        // Stretches the texture over the rectangle that the stream's vertices span.
+        // Stretches the texture over the vertices' rectangle.
         public void DrawPrimitives(PrimitiveType type, int start, int count)
         {
             var corners = stream.Vertices.Cast<CustomVertex.TransformedTextured>();

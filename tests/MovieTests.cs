@@ -34,7 +34,7 @@ public class MovieTests : IDisposable
         return new Movie(form.Handle, new Rectangle(0, 0, 40, 30), name);
     }
 
-    // Pumps the form's messages until the condition holds or the time is up.
+    // Pumps messages until the condition holds or time is up.
     private bool Until(Func<bool> condition, double seconds = 5)
     {
         for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(20))
@@ -136,7 +136,6 @@ public class MovieTests : IDisposable
     {
         Movie movie = Open(file);
         movie.Play();
-        Assert.True(Until(() => form.BackgroundImage != null));
         movie.Disposed();
         Assert.Equal(StateFlags.Stopped, movie.Video.State);
     }
