@@ -61,9 +61,11 @@ namespace AudioDX
                 // Initialize Direct3D
                 InitGraphics();
             }
-            catch
+            catch (Exception ex)
             {
-                
+                MessageBox.Show(ex.Message, "AudioDX Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                Disposed();
+                m_video = null;
             }
             finally
             {
@@ -79,8 +81,10 @@ namespace AudioDX
         {
             try
             {
-                m_vertices.Dispose();
-                m_device.Dispose();
+                if (m_vertices != null)
+                    m_vertices.Dispose();
+                if (m_device != null)
+                    m_device.Dispose();
                 IDisposable video = m_video as IDisposable;
                 video.Dispose();
             }

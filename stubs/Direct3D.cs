@@ -72,7 +72,7 @@ namespace Microsoft.DirectX.Direct3D
 
         public Device(int adapter, DeviceType type, IntPtr window, CreateFlags flags, PresentParameters parameters)
         {
-            this.window = Control.FromHandle(window);
+            this.window = Control.FromHandle(window) ?? throw new ArgumentException("Not a window.");
         }
 
         public void Clear(ClearFlags flags, Color color, float z, int stencil)

@@ -60,25 +60,24 @@ public class MovieTests : IDisposable
     {
         Assert.Equal(StateFlags.Stopped, Open(file).Video.State);
 
-        bool warned = false;
+        int warnings = 0;
         System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200, Enabled = true };
         timer.Tick += delegate
         {
             foreach (Form open in Application.OpenForms)
                 if (open.Text == "AudioDX Error")
                 {
-                    warned = true;
+                    warnings++;
                     open.Close();
                     break;
                 }
         };
-        Movie missing = Open("missing.avi");
-        timer.Dispose();
-        Assert.True(warned);
-        Assert.Null(missing.Video);
-
+        Assert.Null(Open("missing.avi").Video);
         File.WriteAllText("test.txt", "not a movie");
         Assert.Null(Open("test.txt").Video);
+        Assert.Null(new Movie(IntPtr.Zero, form.Bounds, file).Video);
+        timer.Dispose();
+        Assert.Equal(3, warnings);
     }
 
     [Fact]
