@@ -85,8 +85,7 @@ namespace AudioDX
                     m_vertices.Dispose();
                 if (m_device != null)
                     m_device.Dispose();
-                IDisposable video = m_video as IDisposable;
-                video.Dispose();
+                m_video.Dispose();
             }
             catch
             {
@@ -208,8 +207,7 @@ namespace AudioDX
         public void StopExtern()
         {
             m_video.Stop();
-            IDisposable video = m_video as IDisposable;
-            video.Dispose();
+            m_video.Dispose();
            
             
         }
