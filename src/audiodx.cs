@@ -67,10 +67,6 @@ namespace AudioDX
                 Disposed();
                 m_video = null;
             }
-            finally
-            {
-                
-            }
         }
 
         /// <summary>
